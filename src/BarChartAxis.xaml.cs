@@ -24,6 +24,7 @@ namespace AlneVel
         public BarChartAxis()
         {
             InitializeComponent();
+            CoerceValue(TextAlignmentProperty);
         }
 
         public TextAlignment TextAlignment

@@ -24,6 +24,7 @@ namespace AlneVel
         public BarChartTitle()
         {
             InitializeComponent();
+            CoerceValue(TextAlignmentProperty);
         }
 
         public TextAlignment TextAlignment

@@ -88,6 +88,25 @@ namespace AlneVel
             // The legend draws into legendCanvas, so the canvas has to exist. That means this must
             // run after InitializeComponent.
             _legend = new Legend(legendCanvas);
+
+            // WPF runs a coerce callback only when a value is set, never for the registered
+            // default, so each default is pushed through its own callback here.
+            CoerceValue(ChartBackgroundColorProperty);
+            CoerceValue(TitleTextProperty);
+            CoerceValue(XAxisTextProperty);
+            CoerceValue(YAxisTextProperty);
+            CoerceValue(TitleStyleProperty);
+            CoerceValue(XAxisStyleProperty);
+            CoerceValue(YAxisStyleProperty);
+            CoerceValue(ShowGridLinesProperty);
+            CoerceValue(GridLineColorProperty);
+            CoerceValue(GridLinePatternProperty);
+            CoerceValue(BarTypeProperty);
+            CoerceValue(YTickDeltaProperty);
+            CoerceValue(NotificationLineColorProperty);
+            CoerceValue(NotificationLinePatternProperty);
+            CoerceValue(NotificationTooltipFormatPatternProperty);
+            CoerceValue(ShowLegendProperty);
         }
 
         public Brush ChartBackgroundColor
@@ -609,8 +628,7 @@ namespace AlneVel
                 // width of 500, each slot is 100 wide and sample 1 is centred at x = 100.
                 pt.X = (pt.X * _chartWidth) / xSpan;
                 // The Y result is a height above the bottom edge, not a canvas coordinate. Callers
-                // flip it with _chartHeight - Y. The Y-axis tick loop is the exception: it uses
-                // pt.Y directly for the tick line but flips it for the label.
+                // flip it with _chartHeight - Y.
                 pt.Y = ((pt.Y - _yMin) * _chartHeight) / ySpan;
             }
             else
@@ -847,9 +865,9 @@ namespace AlneVel
                 Line lineTick = new Line();
                 lineTick.Stroke = Brushes.Black;
                 lineTick.X1 = pt.X;
-                lineTick.Y1 = pt.Y;
+                lineTick.Y1 = _chartHeight - pt.Y;
                 lineTick.X2 = pt.X + _tickOffset;
-                lineTick.Y2 = pt.Y;
+                lineTick.Y2 = _chartHeight - pt.Y;
                 chartCanvas.Children.Add(lineTick);
 
                 Size size = textBlock.DesiredSize;
@@ -1005,9 +1023,7 @@ namespace AlneVel
             // NaN, the initial value, means no threshold line is drawn.
             if (double.IsNaN(_notificationValue)) return;
             var start = TransformFromDataToScreenSpace(new Point(0, _notificationValue));
-            // The end X is passed as _chartWidth in data units, so after scaling the line reaches
-            // well beyond the chart's right edge.
-            var end = TransformFromDataToScreenSpace(new Point(_chartWidth, _notificationValue));
+            var end = TransformFromDataToScreenSpace(new Point(_seriesData.SampleCount + 1, _notificationValue));
             double startY = _chartHeight - start.Y;
             double endY = _chartHeight - end.Y;
 
