@@ -189,10 +189,6 @@ namespace AlneVel
                 Canvas.SetLeft(tbLegend, 5 + _symbolSize + 5);
                 offsetY += maxSeriesHeight + 2;
             }
-            
-            // if the canvas is supposed to be visible, make it so
-            if (_legendCanvas.Visibility == System.Windows.Visibility.Hidden)
-                _legendCanvas.Visibility = System.Windows.Visibility.Visible;
         }
     }
 }
