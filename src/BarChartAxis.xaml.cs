@@ -19,7 +19,8 @@ namespace AlneVel
                     TextAlignment.Center, null, CoerceValue));
 
         public static readonly DependencyProperty TextProperty =
-            DependencyProperty.Register("Text", typeof(string), typeof(BarChartAxis), null);
+            DependencyProperty.Register("Text", typeof(string), typeof(BarChartAxis),
+                new FrameworkPropertyMetadata(null, null, CoerceTextValue));
 
         public BarChartAxis()
         {
@@ -131,19 +132,26 @@ namespace AlneVel
         }
 
         /// <summary>
-        /// Reads and writes tbAxis directly. TextProperty is never consulted, so setting the
-        /// dependency property through SetValue or a binding does not change the displayed text.
+        /// Stored in TextProperty, whose coerce callback shows the value in tbAxis, so a binding or
+        /// a style on the dependency property changes the displayed text too.
         /// </summary>
         public string Text
         {
             get
             {
-                return tbAxis.Text;
+                return (string)GetValue(TextProperty);
             }
             set
             {
-                tbAxis.Text = value;
+                SetValue(TextProperty, value);
             }
+        }
+
+        private static object CoerceTextValue(DependencyObject element, object value)
+        {
+            string text = (string)value;
+            ((BarChartAxis)element).tbAxis.Text = text;
+            return text;
         }
 
 

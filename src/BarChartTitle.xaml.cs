@@ -19,7 +19,8 @@ namespace AlneVel
                     TextAlignment.Center, null, CoerceValue));
 
         public static readonly DependencyProperty TextProperty =
-            DependencyProperty.Register("Text", typeof(string), typeof(BarChartTitle), null);
+            DependencyProperty.Register("Text", typeof(string), typeof(BarChartTitle),
+                new FrameworkPropertyMetadata(null, null, CoerceTextValue));
 
         public BarChartTitle()
         {
@@ -131,19 +132,26 @@ namespace AlneVel
         }
 
         /// <summary>
-        /// Reads and writes tbTitle directly. TextProperty is never consulted, so setting the
-        /// dependency property through SetValue or a binding does not change the displayed text.
+        /// Stored in TextProperty, whose coerce callback shows the value in tbTitle, so a binding or
+        /// a style on the dependency property changes the displayed text too.
         /// </summary>
         public string Text
         {
             get
             {
-                return tbTitle.Text;
+                return (string)GetValue(TextProperty);
             }
             set
             {
-                tbTitle.Text = value;
+                SetValue(TextProperty, value);
             }
+        }
+
+        private static object CoerceTextValue(DependencyObject element, object value)
+        {
+            string text = (string)value;
+            ((BarChartTitle)element).tbTitle.Text = text;
+            return text;
         }
     }
 
