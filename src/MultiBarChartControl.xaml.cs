@@ -617,8 +617,7 @@ namespace AlneVel
 
             double xSpan = _seriesData.SampleCount + 1;
             // ySpan is zero when _yMin equals _yMax. In that case every point collapses to the
-            // origin. DrawBlankChart returns false first for that case, but DrawNotificationLine
-            // still calls this method.
+            // origin. DrawBlankChart returns false first for that case.
             double ySpan = _yMax - _yMin;
 
             if (xSpan != 0 && ySpan != 0)
@@ -655,17 +654,16 @@ namespace AlneVel
             // stops being the only declared child, the range has to change too.
             parentCanvas.Children.RemoveRange(1, parentCanvas.Children.Count - 1);
 
-            // The legend is drawn even when there are no samples.
-            _legend.PopulateLegend(_seriesData.SeriesDefinition);
+            // The legend is drawn even when there are no samples, and left empty without data.
+            _legend.PopulateLegend(_seriesData?.SeriesDefinition);
 
-            // The series are drawn only after the blank chart has set _chartWidth and
-            // _chartHeight, because they depend on those values.
+            // The series and the threshold line are drawn only after the blank chart has set
+            // _chartWidth and _chartHeight, because they depend on those values.
             if (DrawBlankChart())
             {
                 DrawDataSeries();
+                DrawNotificationLine();
             }
-
-            DrawNotificationLine();
         }
 
         /// <summary>
@@ -674,8 +672,7 @@ namespace AlneVel
         /// <returns>True if the chart was drawn.  False if not.</returns>
         private bool DrawBlankChart()
         {
-            // An empty or flat data range draws nothing. The notification line is still attempted
-            // afterwards.
+            // An empty or flat data range draws nothing, not even the notification line.
             if (_seriesData == null || _seriesData.SampleCount == 0 || _yMin == _yMax)
             {
                 // Nothing to draw
