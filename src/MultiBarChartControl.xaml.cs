@@ -753,11 +753,11 @@ namespace AlneVel
             double yAxisLabelOffset = _tickOffset,
                    xAxisLabelOffset = yMaxWidth + _tickOffset;
 
-            _chartWidth = _parentSize.Width - xAxisLabelOffset;
+            _chartWidth = _parentSize.Width - xAxisLabelOffset - _tickOffset;
             // The height subtracts the top offset, the tallest rotated X label and the tick
-            // length. The width subtracts only the widest Y label plus one tick offset. For
-            // example, a parent of 600×400 with Y labels 20 wide and X labels 30 high gives a
-            // chart of 575×360.
+            // length. The width subtracts the widest Y label plus two tick offsets, the same as
+            // the chart canvas's left shift. For example, a parent of 600×400 with Y labels 20
+            // wide and X labels 30 high gives a chart of 570×360.
             _chartHeight = (_parentSize.Height - yAxisLabelOffset - xMaxHeight - _tickOffset);
 
             // Nothing to draw if the labels leave no room for the chart.
@@ -872,7 +872,7 @@ namespace AlneVel
                 // The top label is not centred on its tick. This keeps it from sticking out above
                 // the canvas.
                 double yOffset = (yValue3 == _yMax) ? 0 : (size.Height / 2);
-                Canvas.SetRight(textBlock, _chartWidth - _tickOffset);
+                Canvas.SetRight(textBlock, _chartWidth);
                 Canvas.SetTop(textBlock, _chartHeight - pt.Y - yOffset);
 
                 i++;
