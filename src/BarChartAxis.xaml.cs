@@ -16,7 +16,7 @@ namespace AlneVel
         public static readonly DependencyProperty TextAlignmentProperty =
             DependencyProperty.Register("TextAlignment", typeof(TextAlignment),
                 typeof(BarChartAxis), new FrameworkPropertyMetadata(
-                    TextAlignment.Center, null, CoerceValue));
+                    TextAlignment.Center, null, CoerceTextAlignmentValue));
 
         public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register("Text", typeof(string), typeof(BarChartAxis),
@@ -43,7 +43,7 @@ namespace AlneVel
         /// <summary>
         /// The cast assumes this property is only ever registered on BarChartAxis.
         /// </summary>
-        private static object CoerceValue(DependencyObject element, object value)
+        private static object CoerceTextAlignmentValue(DependencyObject element, object value)
         {
             TextAlignment ta = (TextAlignment)value;
             ((BarChartAxis)element).tbAxis.TextAlignment = ta;

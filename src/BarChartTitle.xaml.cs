@@ -16,7 +16,7 @@ namespace AlneVel
         public static readonly DependencyProperty TextAlignmentProperty =
             DependencyProperty.Register("TextAlignment", typeof(TextAlignment),
                 typeof(BarChartTitle), new FrameworkPropertyMetadata(
-                    TextAlignment.Center, null, CoerceValue));
+                    TextAlignment.Center, null, CoerceTextAlignmentValue));
 
         public static readonly DependencyProperty TextProperty =
             DependencyProperty.Register("Text", typeof(string), typeof(BarChartTitle),
@@ -43,11 +43,11 @@ namespace AlneVel
         /// <summary>
         /// The cast assumes this property is only ever registered on BarChartTitle.
         /// </summary>
-        private static object CoerceValue(DependencyObject element, object value)
+        private static object CoerceTextAlignmentValue(DependencyObject element, object value)
         {
-            TextAlignment tA= (TextAlignment)value;
-            ((BarChartTitle)element).tbTitle.TextAlignment = tA;
-            return tA;
+            TextAlignment ta = (TextAlignment)value;
+            ((BarChartTitle)element).tbTitle.TextAlignment = ta;
+            return ta;
         }
 
         /// <summary>

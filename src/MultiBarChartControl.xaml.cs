@@ -29,15 +29,15 @@ namespace AlneVel
 
         public static readonly DependencyProperty TitleStyleProperty =
             DependencyProperty.Register("TitleStyle", typeof(Style), typeof(MultiBarChartControl),
-                new FrameworkPropertyMetadata(null, null, CoerceTitleValue));
+                new FrameworkPropertyMetadata(null, null, CoerceTitleStyleValue));
 
         public static readonly DependencyProperty XAxisStyleProperty =
             DependencyProperty.Register("XAxisStyle", typeof(Style), typeof(MultiBarChartControl),
-                new FrameworkPropertyMetadata(null, null, CoerceXAxisValue));
+                new FrameworkPropertyMetadata(null, null, CoerceXAxisStyleValue));
 
         public static readonly DependencyProperty YAxisStyleProperty =
             DependencyProperty.Register("YAxisStyle", typeof(Style), typeof(MultiBarChartControl),
-                new FrameworkPropertyMetadata(null, null, CoerceYAxisValue));
+                new FrameworkPropertyMetadata(null, null, CoerceYAxisStyleValue));
 
         public static readonly DependencyProperty ShowGridLinesProperty =
             DependencyProperty.Register("ShowGridLines", typeof(bool), typeof(MultiBarChartControl),
@@ -212,7 +212,7 @@ namespace AlneVel
                 SetValue(TitleStyleProperty, value);
             }
         }
-        private static object CoerceTitleValue(DependencyObject element, object value)
+        private static object CoerceTitleStyleValue(DependencyObject element, object value)
         {
             Style result = (Style)value;
 
@@ -234,7 +234,7 @@ namespace AlneVel
                 SetValue(XAxisStyleProperty, value);
             }
         }
-        private static object CoerceXAxisValue(DependencyObject element, object value)
+        private static object CoerceXAxisStyleValue(DependencyObject element, object value)
         {
             Style result = (Style)value;
 
@@ -256,7 +256,7 @@ namespace AlneVel
                 SetValue(YAxisStyleProperty, value);
             }
         }
-        private static object CoerceYAxisValue(DependencyObject element, object value)
+        private static object CoerceYAxisStyleValue(DependencyObject element, object value)
         {
             Style result = (Style)value;
 
