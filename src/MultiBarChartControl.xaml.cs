@@ -700,10 +700,9 @@ namespace AlneVel
             // represent the linear dimensions of the chart 
             for (int j = 0; j < _seriesData.SampleCount; j++)
             {
-                string text3 = _seriesData.Samples[j].XLabel;
                 TextBlock tb = new TextBlock
                 {
-                    Text = text3,
+                    Text = _seriesData.Samples[j].XLabel,
                     LayoutTransform = new RotateTransform(-45, 0, 0)
                 };
 				textBlocks.Add(tb);
@@ -806,17 +805,17 @@ namespace AlneVel
 
             // Horizontal lines start one step above _yMin and stop before _yMax, because the
             // border rectangle already draws the top and bottom edges.
-            double yValue2 = _yMin + _yTickDelta;
-            while (yValue2 < _yMax)
+            double gridLineValue = _yMin + _yTickDelta;
+            while (gridLineValue < _yMax)
             {
-                Point startPos = TransformFromDataToScreenSpace(new Point(0, yValue2));
-                Point endPos = TransformFromDataToScreenSpace(new Point(_seriesData.SampleCount + 1, yValue2));
+                Point startPos = TransformFromDataToScreenSpace(new Point(0, gridLineValue));
+                Point endPos = TransformFromDataToScreenSpace(new Point(_seriesData.SampleCount + 1, gridLineValue));
 
                 Line l = BuildGridLine(startPos, endPos);
                 l.SetBinding(Line.VisibilityProperty, b);
                 chartCanvas.Children.Add(l);
 
-                yValue2 += _yTickDelta;
+                gridLineValue += _yTickDelta;
             }
 
             // Set chart context to allow binding of options
@@ -852,12 +851,11 @@ namespace AlneVel
             }
 
             // Build the ticks
-            int i = 0;
             foreach (var keyValuePair in yTextBlocks)
             {
-                double yValue3 = keyValuePair.Key;
+                double labelValue = keyValuePair.Key;
                 TextBlock textBlock = keyValuePair.Value;
-                Point pt = TransformFromDataToScreenSpace(new Point(0, yValue3));
+                Point pt = TransformFromDataToScreenSpace(new Point(0, labelValue));
 
                 Line lineTick = new Line();
                 lineTick.Stroke = Brushes.Black;
@@ -871,11 +869,9 @@ namespace AlneVel
                 parentCanvas.Children.Add(textBlock);
                 // The top label is not centred on its tick. This keeps it from sticking out above
                 // the canvas.
-                double yOffset = (yValue3 == _yMax) ? 0 : (size.Height / 2);
+                double yOffset = (labelValue == _yMax) ? 0 : (size.Height / 2);
                 Canvas.SetRight(textBlock, _chartWidth);
                 Canvas.SetTop(textBlock, _chartHeight - pt.Y - yOffset);
-
-                i++;
             }
 
             // Done
@@ -1055,7 +1051,7 @@ namespace AlneVel
 
         #endregion
 
-        private void chartGrid_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void grid1_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             RefreshSize();
         }
