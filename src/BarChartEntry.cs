@@ -46,7 +46,7 @@ namespace AlneVel
         /// </summary>
         public override string ToString()
         {
-            return string.Format("{0} from {1}", YMax.ToString(), SeriesNumber);
+            return string.Format("{0} from {1}", YMax, SeriesNumber);
         }
     }
 

@@ -145,11 +145,9 @@ namespace AlneVel
         /// </summary>
         public int Compare(BarChartEntry x, BarChartEntry y)
         {
-            double xy = x.YMax;
-            double yy = y.YMax;
-            if (xy > yy)
+            if (x.YMax > y.YMax)
                 return -1;
-            if (xy < yy)
+            if (x.YMax < y.YMax)
                 return 1;
             return 0;
         }

@@ -554,7 +554,7 @@ namespace AlneVel
         }
 
         /// <summary>
-        /// This int overload is not called by the code shown. SetData uses the double overload.
+        /// Nothing calls this int overload. SetData uses the double overload.
         /// </summary>
         private int AdjustValueForChartEdges(int val, int delta, int spacing, bool isUpperPartOfAxis)
         {
@@ -576,8 +576,7 @@ namespace AlneVel
                 next += spacing;
             }
 
-            val = next;
-            return val;
+            return next;
         }
 
         private double AdjustValueForChartEdges(double val, double delta, double spacing, bool isUpperPartOfAxis)
@@ -600,8 +599,7 @@ namespace AlneVel
                 next += spacing;
             }
 
-            val = next;
-            return val;
+            return next;
         }
 
         private Point TransformFromDataToScreenSpace(Point pt)
